@@ -3,6 +3,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Text;
+using System.Text.RegularExpressions;
 using Xunit;
 
 namespace Fixit1911.Tests
@@ -57,9 +58,9 @@ namespace Fixit1911.Tests
 
             Assert.StartsWith(before, File.ReadAllText(LogFile));
             Assert.Equal(14, log.Length);
-            Assert.EndsWith(" : Fixit1911 Start -------------", log[0]);
-            Assert.EndsWith(" : Fixit1911 End -------------", log[13]);
-            var codes = log.Skip(1).Take(12).Select(l => l.Substring(l.IndexOf(" : ") + 3)).ToArray();
+            Assert.Equal("Fixit1911 Start -------------", log[0]);
+            Assert.Equal("Fixit1911 End -------------", log[13]);
+            var codes = log.Skip(1).Take(12).ToArray();
             Assert.All(codes, c => Assert.Matches(@"^.+ -> \d+$", c));
             Assert.Equal(new[] { "Access Runtime 2016 32bit(KB4484113) -> 0", "Office 2010 64bit(KB4484127) -> 0" }, codes.Where(c => c.EndsWith(" -> 0")));
         }
@@ -75,7 +76,7 @@ namespace Fixit1911.Tests
                 output.Where(l => l.EndsWith("を非表示にしました。")));
             Assert.Contains("■■■ 正常終了 ■■■", output);
             Assert.Equal(new[] { "KB4484119を非表示", "KB4484113を非表示", "KB4484127を非表示" },
-                log.Select(l => l.Substring(l.IndexOf(" : ") + 3)).Where(l => l.EndsWith("を非表示")));
+                log.Where(l => l.EndsWith("を非表示")));
             Assert.Equal("Update A\t4484119\t0\t1\nUpdate B\t4484113,4484127\t0\t1\nUpdate C\t4484127\t1\t0\nUpdate D\t4011111\t0\t0\n",
                 File.ReadAllText(UpdatesFile));
 
@@ -87,20 +88,22 @@ namespace Fixit1911.Tests
         [Fact]
         public void ReportsAFailedSearchAndStillClosesTheLog()
         {
-            var (output, log) = Run("", null, Path.Combine(_dir, "missing.txt"));
+            // No updates file is written, so WUA_UPDATES names a missing file.
+            var (output, log) = Run("", null);
 
             Assert.Contains("KBを非表示にする際にエラーが発生しました", output);
             Assert.Contains("■■■ 異常終了 ■■■", output);
             Assert.Equal("何かキーを押すと画面が閉じます。", output.Last());
-            Assert.Contains(log, l => l.Contains(" : KBを非表示にする際にエラー発生"));
-            Assert.EndsWith(" : Fixit1911 End -------------", log.Last());
+            Assert.Contains(log, l => l.StartsWith("KBを非表示にする際にエラー発生"));
+            Assert.Equal("Fixit1911 End -------------", log.Last());
         }
 
         /// <summary>
         /// Writes the patches file and, unless updates is null, the updates file, runs the program
-        /// and answers its closing prompt. Returns the printed lines and the lines it added to the log.
+        /// and answers its closing prompt. Returns the printed lines and the lines it added to the log,
+        /// each without its time stamp.
         /// </summary>
-        (string[] Output, string[] Log) Run(string patches, string updates, string updatesFile = null)
+        (string[] Output, string[] Log) Run(string patches, string updates)
         {
             File.WriteAllText(PatchesFile, patches);
             if (updates != null)
@@ -118,7 +121,7 @@ namespace Fixit1911.Tests
             start.Environment["PATH"] = $"{Path.Combine(Root, "stubs")}:{Environment.GetEnvironmentVariable("PATH")}";
             start.Environment["MONO_IOMAP"] = "all";
             start.Environment["MSIEXEC_PATCHES"] = PatchesFile;
-            start.Environment["WUA_UPDATES"] = updatesFile ?? UpdatesFile;
+            start.Environment["WUA_UPDATES"] = UpdatesFile;
             // Mono prints in the locale's encoding; the Japanese lines need UTF-8.
             start.Environment["LANG"] = "C.UTF-8";
 
@@ -129,7 +132,8 @@ namespace Fixit1911.Tests
             Assert.Equal(0, process.ExitCode);
 
             string log = File.ReadAllText(LogFile).Substring(logBefore.Length);
-            return (output.Split('\n', StringSplitOptions.RemoveEmptyEntries), log.Split('\n', StringSplitOptions.RemoveEmptyEntries));
+            return (output.Split('\n', StringSplitOptions.RemoveEmptyEntries),
+                log.Split('\n', StringSplitOptions.RemoveEmptyEntries).Select(l => Regex.Replace(l, @"^\d{4}/\d\d/\d\d \d\d:\d\d:\d\d : ", "")).ToArray());
         }
 
         static string FindRoot(string dir) =>
