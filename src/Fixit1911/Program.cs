@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using WUApiLib;
 
@@ -222,6 +223,6 @@ namespace Fixit1911
         /// <summary>
         /// Holds the IDs without the "KB" prefix so they compare directly with KBArticleIDs.
         /// </summary>
-        static readonly System.Collections.Generic.List<string> KbList = new System.Collections.Generic.List<string>() { "4484119", "4484127", "4484113" };
+        static readonly List<string> KbList = new List<string>() { "4484119", "4484127", "4484113" };
     }
 }
